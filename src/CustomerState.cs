@@ -1,0 +1,9 @@
+/// <summary>
+/// Movement state of a single customer.
+/// </summary>
+public enum CustomerState
+{
+    Idle,
+    Walking,
+    ArrivedAtDestination
+}
