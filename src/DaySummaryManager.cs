@@ -235,6 +235,11 @@ public class DaySummaryManager : MonoBehaviour
             summaryRoot.SetActive(false);
         }
 
+        if (gameplayUI != null)
+        {
+            gameplayUI.SetActive(true);
+        }
+
         HideExitConfirmationWithoutRestoringSummary();
         ResumeGameFromSummary();
     }
