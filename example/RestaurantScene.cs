@@ -16,13 +16,18 @@ using UnityEngine.UI;
 /// manager. The starting kitchen is placed on the grid as a saved layout would be.
 ///
 /// Layout (one world unit a cell, x east, z north): kitchen x 0..6, dining room x 6..12, z 0..10.
-/// Kitchen stations stand on cells (0, y): sink 0, stove 2, dish rack 4, lettuce crate 6, counter
-/// with cutting board 8, trash 9. The table is on cell (8, 5), its seat north of it. The player
-/// starts on cell (3, 5) facing north. The entrance trigger is on cell (11, 5); customers spawn
-/// at x 14.5 and leave through the exit trigger at (14.5, 2.5).
+/// Kitchen stations stand on cells (0, y): sink 0, stove 2, dish rack 4, patty crate 5, lettuce
+/// crate 6, plain counter 7, counter with cutting board 8, trash 9. The table is on cell (8, 5),
+/// its seat north of it. The player starts on cell (3, 5) facing north, with a plant, a counter
+/// and a plate stack (a countertop decoration that becomes a clean dish when service opens) to
+/// place. The entrance trigger is on cell (11, 5); customers spawn at x 14.5 and leave through
+/// the exit trigger at (14.5, 2.5).
 ///
 /// The menu has one dish, a salad: a lettuce from the crate (10), chopped on the cutting board,
-/// plated at the dish rack on a clean dish, served for 50 (plus the good-service bonus).
+/// plated at the dish rack on a clean dish, served for 50 (plus the good-service bonus); trashing
+/// a salad leaves its dish. Off the menu: a patty (5) cooks on the stove in 2 s and burns 3 s
+/// later; a clean dish used on a cooked patty makes a burger, a chopped lettuce and a cooked patty
+/// combine into a patty salad.
 /// </summary>
 public static class RestaurantScene
 {
@@ -59,13 +64,20 @@ public static class RestaurantScene
         Texts.Clear();
         Buttons.Clear();
 
-        // Data assets: the salad chain.
+        // Data assets: the salad chain and the patty chain.
         KitchenItemData lettuce = Item("lettuce", "Lettuce");
         KitchenItemData chopped = Item("chopped_lettuce", "Chopped Lettuce");
         KitchenItemData dish = Item("dish", "Clean Dish");
         KitchenItemData dirtyDish = Item("dirty_dish", "Dirty Dish");
-        KitchenItemData salad = Item("salad", "Salad");
-        KitchenDatabase kitchenDb = Asset<KitchenDatabase>("items", new[] { lettuce, chopped, dish, dirtyDish, salad });
+        KitchenItemData salad = Item("salad", "Salad", "trashResultItem", dish);
+        KitchenGameplaySupportType[] counterOrStove = { KitchenGameplaySupportType.Counter, KitchenGameplaySupportType.Stove };
+        KitchenItemData patty = Item("patty", "Patty", "validGameplaySupports", counterOrStove);
+        KitchenItemData cookedPatty = Item("cooked_patty", "Cooked Patty", "validGameplaySupports", counterOrStove);
+        KitchenItemData burntPatty = Item("burnt_patty", "Burnt Patty", "validGameplaySupports", counterOrStove);
+        KitchenItemData burger = Item("burger", "Burger");
+        KitchenItemData pattySalad = Item("patty_salad", "Patty Salad");
+        KitchenDatabase kitchenDb = Asset<KitchenDatabase>("items", new[]
+            { lettuce, chopped, dish, dirtyDish, salad, patty, cookedPatty, burntPatty, burger, pattySalad });
         MenuItemData saladMenu = Asset<MenuItemData>("itemName", "Salad", "icon", new Sprite("SaladIcon"),
             "requiredKitchenItem", salad, "rewardMoney", 50);
         MenuDatabase menuDb = Asset<MenuDatabase>("menuItems", new[] { saladMenu });
@@ -81,38 +93,48 @@ public static class RestaurantScene
         GameObject boardPrefab = GameObject.CreatePrefab("CuttingBoard");
         Add<CuttingStation>(boardPrefab, "cuttingDuration", 1.5f, "debugLogs", true,
             "recipes", new[] { new CuttingRecipe { inputItem = lettuce, resultItem = chopped } });
-        GameObject cratePrefab = GameObject.CreatePrefab("LettuceCrate");
-        Add<IngredientStation>(cratePrefab, "ingredientPrefab", lettuce.prefab, "ingredientCost", 10);
         GameObject rackPrefab = GameObject.CreatePrefab("DishRack");
         Add<DishRackStation>(rackPrefab, "dishPrefab", dish.prefab, "dishItemData", dish, "maxDishCount", 3,
             "currentDishCount", 3, "debugLogs", true,
             "heldItemRecipes", new[] { new DishRackHeldItemRecipe { requiredHandItem = chopped, resultItem = salad } });
         GameObject stovePrefab = GameObject.CreatePrefab("Stove");
         Add<KitchenGameplaySupport>(stovePrefab, "supportType", KitchenGameplaySupportType.Stove);
-        Add<StoveCookingStation>(stovePrefab, "recipeDatabase", ScriptableObject.CreateInstance<StoveCookingRecipeDatabase>(),
-            "progressBar", Bar<WorldProgressBar>(stovePrefab.transform, "ProgressBar"));
+        Add<StoveCookingStation>(stovePrefab, "recipeDatabase", Asset<StoveCookingRecipeDatabase>("recipes", new[]
+            {
+                Asset<StoveCookingRecipeData>("inputItem", patty, "resultItem", cookedPatty, "cookingTime", 2f,
+                    "visualMode", StoveRecipeVisualMode.ProgressBar, "cookingLoopSound", new AudioClip("FryingLoop"),
+                    "fryingParticlesPrefab", Particles("FryingParticles")),
+                Asset<StoveCookingRecipeData>("inputItem", cookedPatty, "resultItem", burntPatty, "cookingTime", 3f,
+                    "visualMode", StoveRecipeVisualMode.WarningOnly, "smokeParticlesPrefab", Particles("SmokeParticles"))
+            }),
+            "progressBar", Bar<WorldProgressBar>(stovePrefab.transform, "ProgressBar"),
+            "warningVisual", Child(stovePrefab.transform, "Warning", new Vector3(0f, 2f, 0f)));
         GameObject sinkPrefab = GameObject.CreatePrefab("Sink");
         Add<SinkStation>(sinkPrefab, "dirtyDishItemData", dirtyDish, "cleanDishItemData", dish, "washDuration", 1f);
         GameObject trashPrefab = GameObject.CreatePrefab("Trash");
         Add<TrashStation>(trashPrefab);
         GameObject tablePrefab = TablePrefab(dirtyDish);
-        GameObject plantPrefab = GameObject.CreatePrefab("Plant");
-        Add<Renderer>(plantPrefab);
 
-        ShopItemData plant = Shop("plant", "Plant", plantPrefab, GridZoneType.DiningRoom);
+        ShopItemData plant = Shop("plant", "Plant", Decoration("Plant", "Leaves"), GridZoneType.DiningRoom);
+        ShopItemData counter = Shop("counter", "Counter", counterPrefab, GridZoneType.Kitchen,
+            "canHoldObjects", true, "holdObjectHeight", 1f);
+        ShopItemData plateStack = Shop("plate_stack", "Plate Stack", Decoration("PlateStack", "Porcelain"), GridZoneType.Kitchen,
+            "allowedSurface", PlacementSurfaceType.CounterTop, "validSupports", new[] { KitchenSupportType.Counter });
         ShopDatabase shopDb = Asset<ShopDatabase>("items", new[]
         {
-            Shop("counter", "Counter", counterPrefab, GridZoneType.Kitchen, "canHoldObjects", true, "holdObjectHeight", 1f),
+            counter,
             Shop("cutting_board", "Cutting Board", boardPrefab, GridZoneType.Kitchen,
                 "allowedSurface", PlacementSurfaceType.CounterTop, "validSupports", new[] { KitchenSupportType.Counter },
                 "isGameplayMovable", true),
-            Shop("lettuce_crate", "Lettuce Crate", cratePrefab, GridZoneType.Kitchen),
+            Shop("lettuce_crate", "Lettuce Crate", Crate("LettuceCrate", lettuce, 10), GridZoneType.Kitchen),
+            Shop("patty_crate", "Patty Crate", Crate("PattyCrate", patty, 5), GridZoneType.Kitchen),
             Shop("dish_rack", "Dish Rack", rackPrefab, GridZoneType.Kitchen),
             Shop("stove", "Stove", stovePrefab, GridZoneType.Kitchen),
             Shop("sink", "Sink", sinkPrefab, GridZoneType.Kitchen),
             Shop("trash", "Trash", trashPrefab, GridZoneType.Kitchen),
             Shop("table", "Table", tablePrefab, GridZoneType.DiningRoom),
-            plant
+            plant,
+            plateStack
         });
 
         // Customers and their queue bubble.
@@ -147,7 +169,8 @@ public static class RestaurantScene
             "gridManager", Grid, "shopDatabase", shopDb);
         SaveGameManager saveGame = Add<SaveGameManager>(Root("SaveGameManager"), "placementSaveManager", placementSave);
         Add<ServiceKitchenItemConverter>(Root("ServiceKitchenItemConverter"), "gridManager", Grid,
-            "replaceItemDatabase", ScriptableObject.CreateInstance<ReplaceItemDatabase>());
+            "replaceItemDatabase", Asset<ReplaceItemDatabase>("recipes", new[]
+                { Asset<ReplaceItemRecipeData>("placeableId", "plate_stack", "resultKitchenItem", dish) }));
 
         // The player.
         Player = Root("Player", new Vector3(3.5f, 0f, 5.5f));
@@ -161,12 +184,14 @@ public static class RestaurantScene
         GameObject tapPrompt = Child(Player.transform, "TapPrompt", new Vector3(0f, 2.5f, 0f));
         HoldPromptUI holdPrompt = Prompt(Player.transform, "HoldPrompt");
         Add<PlayerObserverInteractor>(Player, "inputReader", input, "gridManager", Grid, "carryController", carry,
-            "combinationDatabase", ScriptableObject.CreateInstance<KitchenCombinationDatabase>(),
-            "platingRecipeDatabase", ScriptableObject.CreateInstance<PlatingRecipeDatabase>(),
+            "combinationDatabase", Asset<KitchenCombinationDatabase>("recipes", new[]
+                { Asset<KitchenCombinationRecipeData>("inputA", chopped, "inputB", cookedPatty, "result", pattySalad) }),
+            "platingRecipeDatabase", Asset<PlatingRecipeDatabase>("recipes", new[]
+                { Asset<PlatingRecipeData>("requiredHandItem", dish, "requiredSupportItem", cookedPatty, "resultHandItem", burger) }),
             "tapPromptObject", tapPrompt, "tapPromptUI", Add<TapPromptUI>(tapPrompt),
             "holdPromptObject", holdPrompt.gameObject, "holdPromptUI", holdPrompt);
         PlacementInventory inventory = Add<PlacementInventory>(Player, "shopDatabase", shopDb, "inputReader", input,
-            "items", new[] { new PlacementInventoryItem { itemData = plant, quantity = 1 } });
+            "items", new[] { One(plant), One(counter), One(plateStack) });
         GameObject inventoryObject = Child(canvas.transform, "Inventory");
         GameObject inventoryPanel = Child(inventoryObject.transform, "InventoryPanel");
         InventoryUIController inventoryUI = Add<InventoryUIController>(inventoryObject, "inputReader", input,
@@ -232,7 +257,8 @@ public static class RestaurantScene
         GameObject spawnerObject = Root("CustomerSpawner", new Vector3(14.5f, 0f, 5.5f));
         Add<CustomerSpawner>(spawnerObject, "customerQueue", queue, "customerPrefabs", new[] { customerPrefab },
             "menuDatabase", menuDb, "leavePoint", exit.transform, "dayTimerManager", timer,
-            "spawnSlots", Points(spawnerObject.transform, Vector3.zero, new Vector3(0f, 0f, 1f)),
+            "spawnSlots", Points(spawnerObject.transform, Vector3.zero, new Vector3(0f, 0f, 1f),
+                new Vector3(1f, 0f, 0f), new Vector3(1f, 0f, 1f)),
             "minSpawnInterval", 60f, "maxSpawnInterval", 60f, "firstSpawnDelay", 1f, "firstGroupSize", 1,
             "minSecondsBeforeReadyToOrder", 1f, "maxSecondsBeforeReadyToOrder", 1f, "orderAttentionTime", 30f, "debugLogs", true);
 
@@ -242,8 +268,9 @@ public static class RestaurantScene
         // The starting kitchen and dining room, placed as a saved layout is.
         placementSave.LoadPlacedObjects(new List<PlacedObjectSaveData>
         {
-            Placed("sink", 0, 0), Placed("stove", 0, 2), Placed("dish_rack", 0, 4), Placed("lettuce_crate", 0, 6),
-            Placed("counter", 0, 8), Placed("trash", 0, 9), Placed("table", 8, 5), Placed("cutting_board", 0, 8)
+            Placed("sink", 0, 0), Placed("stove", 0, 2), Placed("dish_rack", 0, 4), Placed("patty_crate", 0, 5),
+            Placed("lettuce_crate", 0, 6), Placed("counter", 0, 7), Placed("counter", 0, 8), Placed("trash", 0, 9),
+            Placed("table", 8, 5), Placed("cutting_board", 0, 8)
         });
     }
 
@@ -307,13 +334,43 @@ public static class RestaurantScene
         return Fill(ScriptableObject.CreateInstance<T>(), fields);
     }
 
-    /// <summary>A kitchen item and its prefab, which carries the item's data.</summary>
-    private static KitchenItemData Item(string id, string itemName)
+    /// <summary>A kitchen item, with the given fields set, and its prefab, which carries the item's data.</summary>
+    private static KitchenItemData Item(string id, string itemName, params object[] fields)
     {
         GameObject prefab = GameObject.CreatePrefab(itemName);
         KitchenItemData data = Asset<KitchenItemData>("id", id, "itemName", itemName, "prefab", prefab);
+        data.name = id;
         Add<KitchenItemInstance>(prefab, "itemData", data);
-        return data;
+        return Fill(data, fields);
+    }
+
+    /// <summary>An ingredient crate handing out the item for a cost.</summary>
+    private static GameObject Crate(string name, KitchenItemData ingredient, int cost)
+    {
+        GameObject crate = GameObject.CreatePrefab(name);
+        Add<IngredientStation>(crate, "ingredientPrefab", ingredient.prefab, "ingredientCost", cost);
+        return crate;
+    }
+
+    /// <summary>A prefab that is only looks: a renderer with one material.</summary>
+    private static GameObject Decoration(string name, string material)
+    {
+        GameObject decoration = GameObject.CreatePrefab(name);
+        Add<Renderer>(decoration).material = new Material(material);
+        return decoration;
+    }
+
+    /// <summary>A particle effect prefab, as a stove recipe spawns it.</summary>
+    private static GameObject Particles(string name)
+    {
+        GameObject effect = GameObject.CreatePrefab(name);
+        Add<ParticleSystem>(effect);
+        return effect;
+    }
+
+    private static PlacementInventoryItem One(ShopItemData item)
+    {
+        return new PlacementInventoryItem { itemData = item, quantity = 1 };
     }
 
     /// <summary>A shop entry for a furniture prefab, which gets its PlaceableObject here.</summary>
@@ -321,6 +378,7 @@ public static class RestaurantScene
     {
         Add<PlaceableObject>(prefab, "itemId", id);
         ShopItemData item = Asset<ShopItemData>("id", id, "itemName", itemName, "realPrefab", prefab, "allowedZone", zone);
+        item.name = id;
         return Fill(item, fields);
     }
 
