@@ -32,9 +32,12 @@ using UnityEngine.UI;
 ///                        static too; a.b.c goes deeper) of the object or its first component
 ///                        that has it; engine objects print their name, collections their items
 ///   set OBJECT FIELD V   set a field (number, bool, enum, text) of the first component that has it
+///   call OBJECT METHOD [ARG...]  call a public method of the first component that has one taking
+///                        that many arguments (read as set reads values); prints what it returns
 ///   # text               comment
 /// OBJECT is a scene object's name ("(Clone)" may be left out), the first active one of that name
-/// unless NAME#N picks the N-th; Parent/Child looks for Child under Parent (e.g. Entrance/Fill).
+/// unless NAME#N picks the N-th; Parent/Child looks for Child under Parent (e.g. Entrance/Fill); an
+/// underscore may stand for a space (Main_Camera).
 /// The game's log goes to standard output; the status is printed again at the end. Each run uses
 /// a fresh save folder unless UNITY_PERSISTENT_DATA_PATH is set.
 /// </summary>
@@ -136,6 +139,11 @@ public static class Program
             case "set":
                 SetField(FindObject(words[1]), words[2], words[3]);
                 break;
+            case "call":
+                string[] args = new string[words.Length - 3];
+                Array.Copy(words, 3, args, 0, args.Length);
+                Call(FindObject(words[1]), words[2], args);
+                break;
             default:
                 throw new ArgumentException("unknown command " + words[0]);
         }
@@ -213,8 +221,8 @@ public static class Program
         foreach (string part in path.Split('/'))
         {
             string[] nameAndIndex = part.Split('#');
-            List<GameObject> matches = candidates.FindAll(go => go.name.Equals(nameAndIndex[0], StringComparison.OrdinalIgnoreCase)
-                || go.name.Equals(nameAndIndex[0] + "(Clone)", StringComparison.OrdinalIgnoreCase));
+            string spaced = nameAndIndex[0].Replace('_', ' ');
+            List<GameObject> matches = candidates.FindAll(go => NameIs(go, nameAndIndex[0]) || NameIs(go, spaced));
             int index = nameAndIndex.Length > 1 ? int.Parse(nameAndIndex[1], CultureInfo.InvariantCulture) - 1 : -1;
             found = index >= 0 ? (index < matches.Count ? matches[index] : null)
                 : matches.Find(go => go.activeInHierarchy) ?? matches.Find(go => true);
@@ -224,6 +232,12 @@ public static class Program
             candidates.Remove(found);
         }
         return found;
+    }
+
+    private static bool NameIs(GameObject go, string name)
+    {
+        return go.name.Equals(name, StringComparison.OrdinalIgnoreCase)
+            || go.name.Equals(name + "(Clone)", StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>The object and everything under it, inactive too, depth first.</summary>
@@ -301,13 +315,43 @@ public static class Program
             FieldInfo field = (FieldInfo)MemberOf(part.GetType(), fieldName, true);
             if (field == null)
                 continue;
-            object value = field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text, true)
-                : Convert.ChangeType(text, field.FieldType, CultureInfo.InvariantCulture);
+            object value = Parse(text, field.FieldType);
             field.SetValue(part, value);
             Console.WriteLine("  " + part.GetType().Name + "." + fieldName + " = " + Describe(value, 0));
             return;
         }
         throw new ArgumentException(go.name + " has no field " + fieldName);
+    }
+
+    /// <summary>
+    /// Calls a public method of the first part that has one of that name taking as many arguments,
+    /// each read as its parameter's type, and prints what it returns.
+    /// </summary>
+    private static void Call(GameObject go, string methodName, string[] args)
+    {
+        foreach (object part in Parts(go))
+        {
+            foreach (MethodInfo method in part.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
+            {
+                ParameterInfo[] parameters = method.GetParameters();
+                if (method.Name != methodName || parameters.Length != args.Length)
+                    continue;
+                object[] values = new object[args.Length];
+                for (int i = 0; i < args.Length; i++)
+                    values[i] = Parse(args[i], parameters[i].ParameterType);
+                object result = method.Invoke(part, values);
+                Console.WriteLine("  " + part.GetType().Name + "." + methodName + "(" + string.Join(", ", args) + ")"
+                    + (method.ReturnType == typeof(void) ? " done" : " = " + Describe(result, 0)));
+                return;
+            }
+        }
+        throw new ArgumentException(go.name + " has no public method " + methodName + " taking " + args.Length + " arguments");
+    }
+
+    /// <summary>A typed value read from text: a number, bool, enum name or text.</summary>
+    private static object Parse(string text, Type type)
+    {
+        return type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -327,7 +371,7 @@ public static class Program
             if (property != null && property.CanRead && property.GetIndexParameters().Length == 0)
                 return property;
             MethodInfo method = type.GetMethod(name, AnyMember, null, Type.EmptyTypes, null);
-            if (method != null && method.ReturnType != typeof(void))
+            if (method != null && method.ReturnType != typeof(void) && !method.ContainsGenericParameters)
                 return method;
         }
         return null;

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -17,17 +18,17 @@ using UnityEngine.UI;
 ///
 /// Layout (one world unit a cell, x east, z north): kitchen x 0..6, dining room x 6..12, z 0..10.
 /// Kitchen stations stand on cells (0, y): sink 0, stove 2, dish rack 4, patty crate 5, lettuce
-/// crate 6, plain counter 7, counter with cutting board 8, trash 9. The table is on cell (8, 5),
-/// its seat north of it. The player starts on cell (3, 5) facing north, with a plant, a counter
-/// and a plate stack (a countertop decoration that becomes a clean dish when service opens) to
-/// place. The entrance trigger is on cell (11, 5); customers spawn at x 14.5 and leave through
-/// the exit trigger at (14.5, 2.5).
+/// crate 6, plain counter 7 (a pan on it), counter with cutting board 8, trash 9; a glass wall
+/// stands on the trash's east side. The table is on cell (8, 5), its seat north of it. The player
+/// starts on cell (3, 5) facing north, with a plant, a counter and a plate stack (a countertop
+/// decoration that becomes a clean dish when service opens) to place. The entrance trigger is on
+/// cell (11, 5); customers spawn at x 14.5 and leave through the exit trigger at (14.5, 2.5).
 ///
 /// The menu has one dish, a salad: a lettuce from the crate (10), chopped on the cutting board,
 /// plated at the dish rack on a clean dish, served for 50 (plus the good-service bonus); trashing
-/// a salad leaves its dish. Off the menu: a patty (5) cooks on the stove in 2 s and burns 3 s
-/// later; a clean dish used on a cooked patty makes a burger, a chopped lettuce and a cooked patty
-/// combine into a patty salad.
+/// a salad leaves its dish; a clean dish held at the lettuce crate becomes a lettuce plate. Off the
+/// menu: a patty (5) cooks on the stove in 2 s and burns 3 s later; a clean dish used on a cooked
+/// patty makes a burger, a chopped lettuce and a cooked patty combine into a patty salad.
 /// </summary>
 public static class RestaurantScene
 {
@@ -76,8 +77,10 @@ public static class RestaurantScene
         KitchenItemData burntPatty = Item("burnt_patty", "Burnt Patty", "validGameplaySupports", counterOrStove);
         KitchenItemData burger = Item("burger", "Burger");
         KitchenItemData pattySalad = Item("patty_salad", "Patty Salad");
+        KitchenItemData lettucePlate = Item("lettuce_plate", "Lettuce Plate");
+        KitchenItemData pan = Item("pan", "Pan", "validGameplaySupports", counterOrStove);
         KitchenDatabase kitchenDb = Asset<KitchenDatabase>("items", new[]
-            { lettuce, chopped, dish, dirtyDish, salad, patty, cookedPatty, burntPatty, burger, pattySalad });
+            { lettuce, chopped, dish, dirtyDish, salad, patty, cookedPatty, burntPatty, burger, pattySalad, lettucePlate, pan });
         MenuItemData saladMenu = Asset<MenuItemData>("itemName", "Salad", "icon", new Sprite("SaladIcon"),
             "requiredKitchenItem", salad, "rewardMoney", 50);
         MenuDatabase menuDb = Asset<MenuDatabase>("menuItems", new[] { saladMenu });
@@ -126,7 +129,9 @@ public static class RestaurantScene
             Shop("cutting_board", "Cutting Board", boardPrefab, GridZoneType.Kitchen,
                 "allowedSurface", PlacementSurfaceType.CounterTop, "validSupports", new[] { KitchenSupportType.Counter },
                 "isGameplayMovable", true),
-            Shop("lettuce_crate", "Lettuce Crate", Crate("LettuceCrate", lettuce, 10), GridZoneType.Kitchen),
+            Shop("lettuce_crate", "Lettuce Crate", Crate("LettuceCrate", lettuce, 10, "heldItemRecipes",
+                new[] { Nested<IngredientStation>("HeldItemRecipe", "inputItem", dish, "resultItem", lettucePlate) }),
+                GridZoneType.Kitchen),
             Shop("patty_crate", "Patty Crate", Crate("PattyCrate", patty, 5), GridZoneType.Kitchen),
             Shop("dish_rack", "Dish Rack", rackPrefab, GridZoneType.Kitchen),
             Shop("stove", "Stove", stovePrefab, GridZoneType.Kitchen),
@@ -159,8 +164,10 @@ public static class RestaurantScene
         // Managers.
         Add<GameInputManager>(Root("GameInputManager"), "inputIconSet", icons);
         Add<AudioManager>(Root("AudioManager"), "menuMusic", new AudioClip("MenuMusic"),
-            "gameplayMusic", new AudioClip("GameplayMusic"), "gameplayRushMusic", new AudioClip("RushMusic"));
+            "gameplayMusic", new AudioClip("GameplayMusic"), "gameplayRushMusic", new AudioClip("RushMusic"),
+            "buttonClickSound", new AudioClip("Click"));
         Add<GameModeManager>(Root("GameModeManager"), "gridManager", Grid, "inputReader", input);
+        Add<EventSystem>(Root("EventSystem"));
         GameObject canvas = Root("Canvas");
         GameObject hud = Child(canvas.transform, "GameplayUI");
         Add<CurrencyManager>(Root("CurrencyManager"), "startingMoney", 100, "textCashTargets", new[] { Text(hud, "CashText") });
@@ -179,7 +186,9 @@ public static class RestaurantScene
         Box(Player, new Vector3(0.5f, 2f, 0.5f));
         PlayerCarryController carry = Add<PlayerCarryController>(Player,
             "holdPoint", Child(Player.transform, "HoldPoint", new Vector3(0f, 1f, 0.5f)).transform, "kitchenDatabase", kitchenDb);
-        Add<PlayerMovement>(Player, "inputReader", input, "carryController", carry);
+        Add<PlayerMovement>(Player, "inputReader", input, "carryController", carry,
+            "walkLoopSound", new AudioClip("Footsteps"), "dashSound", new AudioClip("DashWhoosh"),
+            "dashDustRoot", Particles("DashDust", Player.transform));
         PlayerGridDetector detector = Add<PlayerGridDetector>(Player, "grid", Grid);
         GameObject tapPrompt = Child(Player.transform, "TapPrompt", new Vector3(0f, 2.5f, 0f));
         HoldPromptUI holdPrompt = Prompt(Player.transform, "HoldPrompt");
@@ -220,6 +229,11 @@ public static class RestaurantScene
         EntranceOpenButton openButton = Add<EntranceOpenButton>(entrance);
         Btn(hud, "OpenButton", openButton.PressButton);
 
+        // A glass wall on the trash's east side: nothing on its far side can be reached through it.
+        GameObject glassWall = Root("GlassWall", new Vector3(1f, 0f, 9.5f));
+        Box(glassWall, new Vector3(0.1f, 2f, 1f));
+        Add<InteractionBlocker>(glassWall);
+
         // The exit, which is also where leaving customers walk to.
         GameObject exit = Root("Exit", new Vector3(14.5f, 0f, 2.5f));
         Box(exit, new Vector3(2f, 2f, 2f), true);
@@ -245,11 +259,13 @@ public static class RestaurantScene
             "entranceServiceTrigger", entrance.GetComponent<EntranceServiceTrigger>(),
             "playerCarryControllers", new[] { carry }, "debugLogs", true);
         Set(summary, "continueButton", Btn(panel, "ContinueButton", summary.ContinueToNextDay));
+        Add<DefaultPanelSelection>(panel, "defaultSelectable", Buttons["ContinueButton"]);
         Set(summary, "resetButton", Btn(panel, "ResetButton", summary.RestartDay));
         Set(summary, "exitButton", Btn(panel, "ExitButton", summary.AskExitSave));
         Set(summary, "saveAndExitButton", Btn(exitConfirm, "SaveAndExitButton", summary.SaveAndExit));
         Set(summary, "exitWithoutSaveButton", Btn(exitConfirm, "ExitWithoutSaveButton", summary.ExitWithoutSaving));
         Set(summary, "cancelExitButton", Btn(exitConfirm, "CancelExitButton", summary.CancelExitConfirmation));
+        Add<DefaultPanelSelection>(exitConfirm, "defaultSelectable", Buttons["CancelExitButton"]);
         DayTimerManager timer = Add<DayTimerManager>(Root("DayTimerManager"), "daySummaryManager", summary,
             "dayDuration", 30f, "debugLogs", true, "dayProgressFill", Add<Image>(Child(hud.transform, "DayProgressFill")),
             "dayProgressSlider", Add<Slider>(Child(hud.transform, "DayProgressSlider")), "dayTimeText", Text(hud, "DayTimeText"));
@@ -272,6 +288,13 @@ public static class RestaurantScene
             Placed("lettuce_crate", 0, 6), Placed("counter", 0, 7), Placed("counter", 0, 8), Placed("trash", 0, 9),
             Placed("table", 8, 5), Placed("cutting_board", 0, 8)
         });
+
+        // A pan, a kept tool, rests on the plain counter; the day's end returns it there.
+        PlaceableObject panCounter;
+        Grid.TryGetPlacedObjectAtCell(new Vector2Int(0, 7), PlacementSurfaceType.Floor, out panCounter);
+        GameObject panObject = UnityEngine.Object.Instantiate(pan.prefab, panCounter.transform);
+        panObject.transform.position = new Vector3(0.5f, Grid.GetHoldHeightAtCell(new Vector2Int(0, 7)), 7.5f);
+        panCounter.GetComponent<CounterRuntimeStorage>().TrySetObject(panObject);
     }
 
     /// <summary>
@@ -344,12 +367,19 @@ public static class RestaurantScene
         return Fill(data, fields);
     }
 
-    /// <summary>An ingredient crate handing out the item for a cost.</summary>
-    private static GameObject Crate(string name, KitchenItemData ingredient, int cost)
+    /// <summary>An ingredient crate handing out the item for a cost, with further fields set.</summary>
+    private static GameObject Crate(string name, KitchenItemData ingredient, int cost, params object[] fields)
     {
         GameObject crate = GameObject.CreatePrefab(name);
-        Add<IngredientStation>(crate, "ingredientPrefab", ingredient.prefab, "ingredientCost", cost);
+        Fill(Add<IngredientStation>(crate, "ingredientPrefab", ingredient.prefab, "ingredientCost", cost), fields);
         return crate;
+    }
+
+    /// <summary>An instance of a private nested serializable class of TOwner, with the given fields set.</summary>
+    private static object Nested<TOwner>(string typeName, params object[] fields)
+    {
+        Type type = typeof(TOwner).GetNestedType(typeName, BindingFlags.NonPublic);
+        return Fill(Activator.CreateInstance(type, true), fields);
     }
 
     /// <summary>A prefab that is only looks: a renderer with one material.</summary>
@@ -360,10 +390,10 @@ public static class RestaurantScene
         return decoration;
     }
 
-    /// <summary>A particle effect prefab, as a stove recipe spawns it.</summary>
-    private static GameObject Particles(string name)
+    /// <summary>A particle effect: a prefab, as a stove recipe spawns it, or a child of the parent given.</summary>
+    private static GameObject Particles(string name, Transform parent = null)
     {
-        GameObject effect = GameObject.CreatePrefab(name);
+        GameObject effect = parent == null ? GameObject.CreatePrefab(name) : Child(parent, name);
         Add<ParticleSystem>(effect);
         return effect;
     }
