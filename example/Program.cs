@@ -348,9 +348,13 @@ public static class Program
         throw new ArgumentException(go.name + " has no public method " + methodName + " taking " + args.Length + " arguments");
     }
 
-    /// <summary>A typed value read from text: a number, bool, enum name or text.</summary>
+    /// <summary>A typed value read from text: a number, bool, enum name, text, or a scene object by name.</summary>
     private static object Parse(string text, Type type)
     {
+        if (type == typeof(GameObject))
+            return FindObject(text);
+        if (typeof(Component).IsAssignableFrom(type))
+            return Parts(FindObject(text)).Find(part => type.IsInstanceOfType(part));
         return type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
