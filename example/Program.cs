@@ -31,7 +31,7 @@ using UnityEngine.UI;
 ///   get OBJECT MEMBER    print a field, property or parameterless method's result (private and
 ///                        static too; a.b.c goes deeper) of the object or its first component
 ///                        that has it; engine objects print their name, collections their items
-///   set OBJECT FIELD V   set a field (number, bool, enum, text) of the first component that has it
+///   set OBJECT FIELD V   set a field (number, bool, enum, text, scene object by name) of the first component that has it
 ///   call OBJECT METHOD [ARG...]  call a public method of the first component that has one taking
 ///                        that many arguments (read as set reads values); prints what it returns
 ///   # text               comment
