@@ -33,7 +33,8 @@ using UnityEngine.UI;
 ///                        that has it; engine objects print their name, collections their items
 ///   set OBJECT FIELD V   set a field (number, bool, enum, text, scene object by name) of the first component that has it
 ///   call OBJECT METHOD [ARG...]  call a public method of the first component that has one taking
-///                        that many arguments (read as set reads values); prints what it returns
+///                        that many arguments (read as set reads values); prints what it returns;
+///                        MEMBER.METHOD calls it on what a get path gives (inputReader.EnableUI)
 ///   # text               comment
 /// OBJECT is a scene object's name ("(Clone)" may be left out), the first active one of that name
 /// unless NAME#N picks the N-th; Parent/Child looks for Child under Parent (e.g. Entrance/Fill); an
@@ -287,12 +288,21 @@ public static class Program
     /// <summary>Prints a member path: the first part found on the object or its components.</summary>
     private static void Get(GameObject go, string path)
     {
+        object owner;
+        object value = Resolve(go, path, out owner);
+        Console.WriteLine("  " + owner.GetType().Name + "." + path + " = " + Describe(value, 0));
+    }
+
+    /// <summary>The value of a member path (a.b.c), starting at the first part of the object that has its first member.</summary>
+    private static object Resolve(GameObject go, string path, out object owner)
+    {
         string[] names = path.Split('.');
         foreach (object part in Parts(go))
         {
             MemberInfo member = MemberOf(part.GetType(), names[0], false);
             if (member == null)
                 continue;
+            owner = part;
             object value = ValueOf(member, part);
             for (int i = 1; i < names.Length; i++)
             {
@@ -301,8 +311,7 @@ public static class Program
                     throw new ArgumentException("no member " + names[i] + " on " + (value == null ? "null" : value.GetType().Name));
                 value = ValueOf(next, value);
             }
-            Console.WriteLine("  " + part.GetType().Name + "." + path + " = " + Describe(value, 0));
-            return;
+            return value;
         }
         throw new ArgumentException(go.name + " has no member " + names[0]);
     }
@@ -325,11 +334,20 @@ public static class Program
 
     /// <summary>
     /// Calls a public method of the first part that has one of that name taking as many arguments,
-    /// each read as its parameter's type, and prints what it returns.
+    /// each read as its parameter's type, and prints what it returns. A path a.b.Method calls it
+    /// on the value that get would print for a.b.
     /// </summary>
     private static void Call(GameObject go, string methodName, string[] args)
     {
-        foreach (object part in Parts(go))
+        List<object> targets = Parts(go);
+        int dot = methodName.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            object owner;
+            targets = new List<object> { Resolve(go, methodName.Substring(0, dot), out owner) };
+            methodName = methodName.Substring(dot + 1);
+        }
+        foreach (object part in targets)
         {
             foreach (MethodInfo method in part.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
             {
