@@ -26,12 +26,6 @@ namespace UnityEngine.InputSystem
             EngineLoop.WorldReset += Reset;
         }
 
-        /// <summary>Removes a gamepad added with <see cref="Gamepad.Add"/>.</summary>
-        public static void RemoveDevice(InputDevice device)
-        {
-            gamepads.Remove(device as Gamepad);
-        }
-
         /// <summary>
         /// Host API, also run by <see cref="EngineLoop.Reset"/>: releases every key and button, zeroes
         /// every stick and mouse value, removes every gamepad and disables every enabled action
