@@ -73,12 +73,45 @@ public class PlayerControls
         void OnBack(InputAction.CallbackContext context);
     }
 
-    public class PlayerGameplayActions
+    /// <summary>
+    /// One action map and the callbacks instance its actions report to.
+    /// </summary>
+    public abstract class ActionMap<TCallbacks> where TCallbacks : class
     {
-        private readonly InputActionMap map = new InputActionMap("PlayerGameplay");
-        private IPlayerGameplayActions callbacks;
+        protected readonly InputActionMap map;
+        private TCallbacks callbacks;
 
-        public PlayerGameplayActions()
+        protected ActionMap(string name)
+        {
+            map = new InputActionMap(name);
+        }
+
+        public void Enable() => map.Enable();
+
+        public void Disable() => map.Disable();
+
+        /// <summary>Replaces the previous instance's callbacks with this one's (null removes them).</summary>
+        public void SetCallbacks(TCallbacks instance)
+        {
+            if (callbacks != null)
+            {
+                Register(callbacks, false);
+            }
+
+            callbacks = instance;
+
+            if (instance != null)
+            {
+                Register(instance, true);
+            }
+        }
+
+        protected abstract void Register(TCallbacks instance, bool add);
+    }
+
+    public class PlayerGameplayActions : ActionMap<IPlayerGameplayActions>
+    {
+        public PlayerGameplayActions() : base("PlayerGameplay")
         {
             Move = AddMove(map);
             Interact = AddButton(map, "Interact", "<Keyboard>/e", "<Gamepad>/buttonWest");
@@ -95,27 +128,7 @@ public class PlayerControls
         public InputAction Dash { get; }
         public InputAction Pause { get; }
 
-        public void Enable() => map.Enable();
-
-        public void Disable() => map.Disable();
-
-        /// <summary>Replaces the previous instance's callbacks with this one's (null removes them).</summary>
-        public void SetCallbacks(IPlayerGameplayActions instance)
-        {
-            if (callbacks != null)
-            {
-                Register(callbacks, false);
-            }
-
-            callbacks = instance;
-
-            if (instance != null)
-            {
-                Register(instance, true);
-            }
-        }
-
-        private void Register(IPlayerGameplayActions instance, bool add)
+        protected override void Register(IPlayerGameplayActions instance, bool add)
         {
             Bind(Move, instance.OnMove, add);
             Bind(Interact, instance.OnInteract, add);
@@ -126,12 +139,9 @@ public class PlayerControls
         }
     }
 
-    public class PlayerBuildModeActions
+    public class PlayerBuildModeActions : ActionMap<IPlayerBuildModeActions>
     {
-        private readonly InputActionMap map = new InputActionMap("PlayerBuildMode");
-        private IPlayerBuildModeActions callbacks;
-
-        public PlayerBuildModeActions()
+        public PlayerBuildModeActions() : base("PlayerBuildMode")
         {
             Move = AddMove(map);
             Interact = AddButton(map, "Interact", "<Keyboard>/e", "<Gamepad>/buttonWest");
@@ -156,27 +166,7 @@ public class PlayerControls
         public InputAction Rotate { get; }
         public InputAction Pause { get; }
 
-        public void Enable() => map.Enable();
-
-        public void Disable() => map.Disable();
-
-        /// <summary>Replaces the previous instance's callbacks with this one's (null removes them).</summary>
-        public void SetCallbacks(IPlayerBuildModeActions instance)
-        {
-            if (callbacks != null)
-            {
-                Register(callbacks, false);
-            }
-
-            callbacks = instance;
-
-            if (instance != null)
-            {
-                Register(instance, true);
-            }
-        }
-
-        private void Register(IPlayerBuildModeActions instance, bool add)
+        protected override void Register(IPlayerBuildModeActions instance, bool add)
         {
             Bind(Move, instance.OnMove, add);
             Bind(Interact, instance.OnInteract, add);
@@ -191,12 +181,9 @@ public class PlayerControls
         }
     }
 
-    public class UIActions
+    public class UIActions : ActionMap<IUIActions>
     {
-        private readonly InputActionMap map = new InputActionMap("UI");
-        private IUIActions callbacks;
-
-        public UIActions()
+        public UIActions() : base("UI")
         {
             Pause = AddButton(map, "Pause", "<Keyboard>/escape", "<Gamepad>/start");
             Back = AddButton(map, "Back", "<Keyboard>/backspace", "<Gamepad>/buttonEast");
@@ -205,27 +192,7 @@ public class PlayerControls
         public InputAction Pause { get; }
         public InputAction Back { get; }
 
-        public void Enable() => map.Enable();
-
-        public void Disable() => map.Disable();
-
-        /// <summary>Replaces the previous instance's callbacks with this one's (null removes them).</summary>
-        public void SetCallbacks(IUIActions instance)
-        {
-            if (callbacks != null)
-            {
-                Register(callbacks, false);
-            }
-
-            callbacks = instance;
-
-            if (instance != null)
-            {
-                Register(instance, true);
-            }
-        }
-
-        private void Register(IUIActions instance, bool add)
+        protected override void Register(IUIActions instance, bool add)
         {
             Bind(Pause, instance.OnPause, add);
             Bind(Back, instance.OnBack, add);
