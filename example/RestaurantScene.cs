@@ -18,8 +18,8 @@ using UnityEngine.UI;
 ///
 /// Layout (one world unit a cell, x east, z north): kitchen x 0..6, dining room x 6..12, z 0..10.
 /// Kitchen stations stand on cells (0, y): sink 0, stove 2, dish rack 4, patty crate 5, lettuce
-/// crate 6, plain counter 7 (a pan on it), counter with cutting board 8, trash 9; a glass wall
-/// stands on the trash's east side. The table is on cell (8, 5), its seat north of it. The player
+/// crate 6, plain counter 7 (a pan on it, a kept tool: a piece in build mode, a kitchen item in
+/// service), counter with cutting board 8, trash 9; a glass wall stands on the trash's east side. The table is on cell (8, 5), its seat north of it. The player
 /// starts on cell (3, 5) facing north, with a plant, a counter and a plate stack (a countertop
 /// decoration that becomes a clean dish when service opens) to place. The entrance trigger is on
 /// cell (11, 5); customers spawn at x 14.5 and leave through the exit trigger at (14.5, 2.5).
@@ -76,9 +76,9 @@ public static class RestaurantScene
         KitchenItemData cookedPatty = Item("cooked_patty", "Cooked Patty", "validGameplaySupports", counterOrStove);
         KitchenItemData burntPatty = Item("burnt_patty", "Burnt Patty", "validGameplaySupports", counterOrStove);
         KitchenItemData burger = Item("burger", "Burger");
-        KitchenItemData pattySalad = Item("patty_salad", "Patty Salad");
+        KitchenItemData pattySalad = Item("patty_salad", "Patty Salad", "validGameplaySupports", counterOrStove);
         KitchenItemData lettucePlate = Item("lettuce_plate", "Lettuce Plate");
-        KitchenItemData pan = Item("pan", "Pan", "validGameplaySupports", counterOrStove);
+        KitchenItemData pan = Item("pan", "Pan", "validGameplaySupports", counterOrStove, "canBeTrashed", false);
         KitchenDatabase kitchenDb = Asset<KitchenDatabase>("items", new[]
             { lettuce, chopped, dish, dirtyDish, salad, patty, cookedPatty, burntPatty, burger, pattySalad, lettucePlate, pan });
         MenuItemData saladMenu = Asset<MenuItemData>("itemName", "Salad", "icon", new Sprite("SaladIcon"),
@@ -139,7 +139,10 @@ public static class RestaurantScene
             Shop("trash", "Trash", trashPrefab, GridZoneType.Kitchen),
             Shop("table", "Table", tablePrefab, GridZoneType.DiningRoom),
             plant,
-            plateStack
+            plateStack,
+            Shop("pan", "Pan", Decoration("PanPiece", "Steel"), GridZoneType.Kitchen,
+                "allowedSurface", PlacementSurfaceType.CounterTop, "validSupports", new[] { KitchenSupportType.Counter },
+                "isGameplayMovable", true)
         });
 
         // Customers and their queue bubble.
@@ -177,7 +180,8 @@ public static class RestaurantScene
         SaveGameManager saveGame = Add<SaveGameManager>(Root("SaveGameManager"), "placementSaveManager", placementSave);
         Add<ServiceKitchenItemConverter>(Root("ServiceKitchenItemConverter"), "gridManager", Grid,
             "replaceItemDatabase", Asset<ReplaceItemDatabase>("recipes", new[]
-                { Asset<ReplaceItemRecipeData>("placeableId", "plate_stack", "resultKitchenItem", dish) }));
+                { Asset<ReplaceItemRecipeData>("placeableId", "plate_stack", "resultKitchenItem", dish),
+                  Asset<ReplaceItemRecipeData>("placeableId", "pan", "resultKitchenItem", pan) }));
 
         // The player.
         Player = Root("Player", new Vector3(3.5f, 0f, 5.5f));
@@ -222,7 +226,7 @@ public static class RestaurantScene
         GameObject closedSign = Child(entrance.transform, "ClosedSign", new Vector3(0f, 2f, 0f));
         Add<Renderer>(closedSign);
         Add<EntranceServiceTrigger>(entrance, "inputReader", input, "holdDuration", 1f,
-            "holdPromptUI", Prompt(entrance.transform, "HoldPrompt"), "promptIcon", new Sprite("KeyE"),
+            "holdPromptUI", Prompt(entrance.transform, "HoldPrompt"),
             "leftDoor", Child(entrance.transform, "LeftDoor", new Vector3(0.5f, 0f, -0.5f)).transform,
             "rightDoor", Child(entrance.transform, "RightDoor", new Vector3(0.5f, 0f, 0.5f)).transform,
             "objectsToHideOnService", new[] { closedSign }, "debugLogs", true);
@@ -286,15 +290,8 @@ public static class RestaurantScene
         {
             Placed("sink", 0, 0), Placed("stove", 0, 2), Placed("dish_rack", 0, 4), Placed("patty_crate", 0, 5),
             Placed("lettuce_crate", 0, 6), Placed("counter", 0, 7), Placed("counter", 0, 8), Placed("trash", 0, 9),
-            Placed("table", 8, 5), Placed("cutting_board", 0, 8)
+            Placed("table", 8, 5), Placed("cutting_board", 0, 8), Placed("pan", 0, 7)
         });
-
-        // A pan, a kept tool, rests on the plain counter; the day's end returns it there.
-        PlaceableObject panCounter;
-        Grid.TryGetPlacedObjectAtCell(new Vector2Int(0, 7), PlacementSurfaceType.Floor, out panCounter);
-        GameObject panObject = UnityEngine.Object.Instantiate(pan.prefab, panCounter.transform);
-        panObject.transform.position = new Vector3(0.5f, Grid.GetHoldHeightAtCell(new Vector2Int(0, 7)), 7.5f);
-        panCounter.GetComponent<CounterRuntimeStorage>().TrySetObject(panObject);
     }
 
     /// <summary>

@@ -859,8 +859,8 @@ public class PlayerObserverInteractor : MonoBehaviour
 
     /// <summary>
     /// The dish is dropped at its current hand pose with no parent so it leaves the carry
-    /// controller before the table takes it. If the table refuses, it is picked back up so the
-    /// player does not lose it.
+    /// controller before the table takes it. If the table refuses, it is picked back up with the
+    /// origin it had, so the player does not lose it.
     /// </summary>
     private bool TryServeDishToTable(Vector2Int cell)
     {
@@ -887,6 +887,7 @@ public class PlayerObserverInteractor : MonoBehaviour
 
         Vector3 dropPosition = carriedObject.transform.position;
         Quaternion dropRotation = carriedObject.transform.rotation;
+        PlayerCarryController.CarryOriginSnapshot originSnapshot = carryController.GetCarryOriginSnapshot();
 
         GameObject droppedObject = carryController.DropCurrentToPosition(
             dropPosition,
@@ -900,6 +901,7 @@ public class PlayerObserverInteractor : MonoBehaviour
         if (!tableStation.TryServeDish(carriedData, droppedObject))
         {
             carryController.TryCarryExistingObject(droppedObject);
+            carryController.RestoreCarryOriginSnapshot(originSnapshot);
             return false;
         }
 

@@ -362,7 +362,7 @@ public class CustomerDayTests : TestWorld
         Assert.True(SaveGameManager.TryLoadData(out saved));
         Assert.Equal(2, saved.currentDay);
         Assert.Equal(160, saved.currentMoney);
-        Assert.Equal(10, saved.placedObjects.Count);
+        Assert.Equal(11, saved.placedObjects.Count);
     }
 
     [Fact]

@@ -79,12 +79,13 @@ public class KitchenTests : TestWorld
     [InlineData("counter", false)]
     public void ToolTakenFromAHolder_SitsAtTheHoldPoint_AndGoesBackThereAtDayEnd(string holderName, bool dirty)
     {
-        KitchenItemData pan = NewItem("pan", KitchenGameplaySupportType.Counter, KitchenGameplaySupportType.Stove);
-        KitchenItemData item = pan;
+        // A kept tool that the shop does not sell: it stays a kitchen item ("pan" is a shop piece).
+        KitchenItemData pot = NewItem("pot", KitchenGameplaySupportType.Counter, KitchenGameplaySupportType.Stove);
+        KitchenItemData item = pot;
         if (dirty)
         {
-            item = NewItem("dirty_pan", KitchenGameplaySupportType.Counter, KitchenGameplaySupportType.Stove);
-            item.trashResultItem = pan;
+            item = NewItem("dirty_pot", KitchenGameplaySupportType.Counter, KitchenGameplaySupportType.Stove);
+            item.trashResultItem = pot;
         }
         item.holdLocalPosition = new Vector3(0f, 0.2f, 0.3f);
         Component holder = Holder(holderName);
@@ -104,7 +105,7 @@ public class KitchenTests : TestWorld
 
         Assert.False(carry.IsCarrying);
         GameObject back = HeldOn(holder);
-        Assert.Equal("pan", IdOf(back));
+        Assert.Equal("pot", IdOf(back));
         Assert.Same(holder.transform, back.transform.parent);
         Assert.True((back.transform.localPosition - restingLocal).magnitude < 1e-4f);
     }
@@ -157,6 +158,24 @@ public class KitchenTests : TestWorld
         Assert.True(HoldShown);
         Hold(Key.E, 1.1f);
         Assert.Equal("dish", Held);
+    }
+
+    [Fact]
+    public void RefusedServe_GivesTheItemBackWithTheOriginItWasTakenFrom()
+    {
+        TableStation table = UnityEngine.Object.FindFirstObjectByType<TableStation>();
+        Component holder = Holder("counter");
+        Place(Data("lettuce"), holder);
+        Tap(Key.Space);
+        Face(table);
+        WaitUntil(table.CanServeDish, 10f);
+
+        Tap(Key.Space);
+
+        GameObject lettuce = carry.CarriedObject;
+        Assert.Equal("lettuce", Held);
+        Assert.True(carry.TryReturnCarriedObjectToLastOrigin());
+        Assert.Same(lettuce, HeldOn(holder));
     }
 
     [Theory]
