@@ -19,10 +19,11 @@ using UnityEngine.UI;
 /// Layout (one world unit a cell, x east, z north): kitchen x 0..6, dining room x 6..12, z 0..10.
 /// Kitchen stations stand on cells (0, y): sink 0, stove 2, dish rack 4, patty crate 5, lettuce
 /// crate 6, plain counter 7 (a pan on it, a kept tool: a piece in build mode, a kitchen item in
-/// service), counter with cutting board 8, trash 9; a glass wall stands on the trash's east side. The table is on cell (8, 5), its seat north of it. The player
-/// starts on cell (3, 5) facing north, with a plant, a counter and a plate stack (a countertop
-/// decoration that becomes a clean dish when service opens) to place. The entrance trigger is on
-/// cell (11, 5); customers spawn at x 14.5 and leave through the exit trigger at (14.5, 2.5).
+/// service), counter with cutting board 8, trash 9; a glass wall stands on the trash's east side.
+/// The table is on cell (8, 5), its seat north of it. The player starts on cell (3, 5) facing
+/// north, with a plant, a counter and a plate stack (a countertop decoration that becomes a clean
+/// dish when service opens) to place. The entrance trigger is on cell (11, 5); customers spawn at
+/// x 14.5 and leave through the exit trigger at (14.5, 2.5).
 ///
 /// The menu has one dish, a salad: a lettuce from the crate (10), chopped on the cutting board,
 /// plated at the dish rack on a clean dish, served for 50 (plus the good-service bonus); trashing
