@@ -98,9 +98,9 @@ public class CustomerController : MonoBehaviour
     {
         isSittingAnimation = value;
 
-        // Eating implies sitting, but sitting clears eating, so eating can never be on while
+        // Eating implies sitting, and standing up clears eating, so eating can never be on while
         // sitting is off.
-        if (value)
+        if (!value)
         {
             isEatingAnimation = false;
         }

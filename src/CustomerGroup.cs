@@ -1283,7 +1283,8 @@ private void PayOrderRewards()
         if (assignedTable == null)
             return;
 
-        if (markTableDirty)
+        // Dirty dishes the player already took while the group walked out leave the table clean.
+        if (markTableDirty && assignedTable.HasDirtyDishes)
             assignedTable.SetDirty();
 
         assignedTable.ClearGroup();

@@ -45,8 +45,6 @@ public class CustomerOrderBubbleUI : MonoBehaviour
             // this script's object.
             gameObject.SetActive(true);
         }
-
-        isShowing = false;
     }
 
     public void Hide()

@@ -359,9 +359,9 @@ public class DaySummaryManager : MonoBehaviour
     }
 
     /// <summary>
-    /// With menu loading off, the exit stays in this scene and prepares the next day in place. It
-    /// still runs the kitchen and station resets that the exit-without-saving path skipped before
-    /// reaching here.
+    /// With menu loading off, the exit stays in this scene and prepares the next day in place, with
+    /// a fresh day timer and saving re-armed. It still runs the kitchen and station resets that the
+    /// exit-without-saving path skipped before reaching here.
     /// </summary>
     private void LoadExitDestination()
     {
@@ -372,6 +372,11 @@ public class DaySummaryManager : MonoBehaviour
         }
 
         HideSummary();
+
+        if (DayTimerManager.Instance != null)
+        {
+            DayTimerManager.Instance.ResetDay();
+        }
 
         if (GameModeManager.Instance != null)
         {
@@ -388,6 +393,7 @@ public class DaySummaryManager : MonoBehaviour
         ResetDishRacksForNextDay();
 
         ResetPlayersForNextDay();
+        BeginDayStats();
     }
 
     private void ShowExitConfirmation()

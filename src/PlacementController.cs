@@ -412,9 +412,9 @@ public class PlacementController : MonoBehaviour
         if (item.allowedSurface != PlacementSurfaceType.CounterTop)
             return frontCell;
 
-        // Rotating forward (x, y) to (y, -x): for forward (0, 1), left is (1, 0) and right is (-1,
+        // Rotating forward (x, y) to (-y, x): for forward (0, 1), left is (-1, 0) and right is (1,
         // 0).
-        Vector2Int left = new Vector2Int(forward.y, -forward.x);
+        Vector2Int left = new Vector2Int(-forward.y, forward.x);
         Vector2Int right = -left;
 
         Vector2Int[] candidates = new Vector2Int[]

@@ -48,10 +48,15 @@ public class PlayerCarryController : MonoBehaviour
 
     /// <summary>
     /// Any earlier origin is cleared even when the carry fails, because a freshly made item has no
-    /// place to return to.
+    /// place to return to. A hand that already holds an item keeps that item's origin.
     /// </summary>
     public bool TryCarry(GameObject itemPrefab)
     {
+        if (IsCarrying)
+        {
+            return false;
+        }
+
         ClearCarryOrigin();
 
         if (itemPrefab == null || holdPoint == null || IsCarrying)
@@ -70,17 +75,23 @@ public class PlayerCarryController : MonoBehaviour
 
     public bool TryCarryExistingObject(GameObject existingObject)
     {
+        if (IsCarrying)
+        {
+            return false;
+        }
+
         ClearCarryOrigin();
         return TryCarryExistingObjectInternal(existingObject);
     }
 
     /// <summary>
     /// The origin is stored before picking up so that the item's parent and local pose are read
-    /// before it is moved to the hold point. If the pickup fails, the origin is cleared again.
+    /// before it is moved to the hold point. If the pickup fails, the origin is cleared again. A hand
+    /// that already holds an item goes to the plain overload, which refuses with its origin kept.
     /// </summary>
     public bool TryCarryExistingObject(GameObject existingObject, KitchenGameplaySupport origin)
     {
-        if (origin == null)
+        if (origin == null || IsCarrying)
         {
             return TryCarryExistingObject(existingObject);
         }
@@ -98,7 +109,7 @@ public class PlayerCarryController : MonoBehaviour
 
     public bool TryCarryExistingObject(GameObject existingObject, ProcessStation origin)
     {
-        if (origin == null)
+        if (origin == null || IsCarrying)
         {
             return TryCarryExistingObject(existingObject);
         }
@@ -116,7 +127,7 @@ public class PlayerCarryController : MonoBehaviour
 
     public bool TryCarryExistingObject(GameObject existingObject, CounterRuntimeStorage origin)
     {
-        if (origin == null)
+        if (origin == null || IsCarrying)
         {
             return TryCarryExistingObject(existingObject);
         }

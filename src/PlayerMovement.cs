@@ -95,8 +95,10 @@ public class PlayerMovement : MonoBehaviour
             inputReader.DashEvent -= OnDash;
         }
 
-        // Sound, dust and animator state are reset on disable so nothing remains playing or stuck
-        // in the dash pose.
+        // Sound, dust, dash flags and animator state are reset on disable so nothing remains
+        // playing or stuck in the dash pose, and a dash cut short by a deactivation can start again.
+        isDashing = false;
+        canDash = true;
         StopWalkLoop();
         StopDashParticles(true);
         ResetAnimationParameters();
@@ -259,8 +261,8 @@ public class PlayerMovement : MonoBehaviour
         // Cooldown counts from the end of the dash, so the time between dash starts is
         // dashDuration plus dashCooldown (0.15 + 0.6 = 0.75 s by default).
         yield return new WaitForSeconds(dashCooldown);
-        // If the component is disabled during the dash or the cooldown, the coroutine stops and
-        // canDash stays false until something else resets it.
+        // If the GameObject is deactivated during the dash or the cooldown, the coroutine stops and
+        // OnDisable has already reset the flags.
         canDash = true;
     }
 

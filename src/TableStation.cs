@@ -260,7 +260,7 @@ public class TableStation : MonoBehaviour
     /// <summary>
     /// Each served dish is swapped for a dirty one at the same pose and parent, keeping the same
     /// slot index. If the dirty prefab is unset, the served dish is still removed and nothing
-    /// replaces it.
+    /// replaces it, and with no dirty dish left the table turns clean.
     /// </summary>
     public void ConvertServedDishesToDirtyDishes()
     {
@@ -294,6 +294,10 @@ public class TableStation : MonoBehaviour
         if (HasDirtyDishes)
         {
             SetDirty();
+        }
+        else
+        {
+            SetClean();
         }
     }
 

@@ -276,6 +276,33 @@ public class CustomerDayTests : TestWorld
         Assert.Equal(lost, Text("LostText"));
     }
 
+    [Theory]
+    [InlineData(false)] // served and eaten, with no dirty dish prefab: nothing is left to collect
+    [InlineData(true)]  // left angry; its dirty dish is taken while the group walks out
+    public void Table_IsFreeAgainOnceTheGroupIsGoneAndNoDirtyDishIsLeft(bool angry)
+    {
+        RestaurantScene.Set(Find<CustomerSpawner>(), "firstGroupSize", angry ? 2 : 1);
+        if (!angry)
+            RestaurantScene.Set(Table(), "dirtyDishPrefab", null);
+        Open();
+        WalkToTable();
+        TakeOrderWhenReady();
+        CarrySalad();
+        Tap(Key.Space);
+        CustomerGroup group = Groups()[0];
+
+        if (angry)
+        {
+            Assert.True(WaitFor(() => group.State == CustomerGroupState.LeavingAngry, 10f));
+            Tap(Key.Space);
+            Assert.True(Carry().IsCarrying);
+        }
+
+        Assert.True(WaitFor(() => group == null, 15f));
+        Assert.False(Table().HasDirtyDishes);
+        Assert.True(Table().IsAvailable);
+    }
+
     // ---------- 4. Day timer ----------
 
     [Fact]
@@ -413,6 +440,29 @@ public class CustomerDayTests : TestWorld
         Assert.Equal(timeScale, Time.timeScale);
         if (scene == RestaurantScene.GameplayScene)
             Assert.True(RestaurantScene.Buttons["ContinueButton"].gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void Summary_SaveAndExitInPlacePlaysTheNextDayWithAFreshTimerAndSavesItToo()
+    {
+        RestaurantScene.Set(Find<DaySummaryManager>(), "loadMenuSceneOnExit", false);
+        ShortenDay();
+        Open();
+        Assert.True(WaitFor(SummaryShown, 6f));
+        Click("ExitButton");
+        Click("SaveAndExitButton");
+        Frames(2);
+        Assert.Equal("00:05", Text("DayTimeText"));
+
+        Open();
+        Assert.True(WaitFor(SummaryShown, 6f));
+        Click("ContinueButton");
+        Frames();
+
+        SaveGameData saved;
+        Assert.True(SaveGameManager.TryLoadData(out saved));
+        Assert.Equal(3, saved.currentDay);
+        Assert.Equal("Día 3", Text("DayText"));
     }
 
     // ---------- 6. Money and day ----------

@@ -334,6 +334,21 @@ public class InputAudioUiTests : TestWorld
     }
 
     [Fact]
+    public void Job4_OrderBubbleShownBeforeItsScriptFirstWakesStaysShown()
+    {
+        GameObject bubble = new GameObject("OrderBubble");
+        bubble.SetActive(false);
+        GameObject root = new GameObject("Bubble");
+        CustomerOrderBubbleUI ui = bubble.AddComponent<CustomerOrderBubbleUI>();
+        RestaurantScene.Set(ui, "rootObject", root);
+
+        ui.Show(ScriptableObject.CreateInstance<MenuItemData>());
+        bubble.SetActive(true);
+
+        Assert.True(root.activeSelf);
+    }
+
+    [Fact]
     public void Job4_CameraKeepsTargetsFramedPullingBackAsTheySpread()
     {
         GameObject a = new GameObject("Player1");

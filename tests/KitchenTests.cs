@@ -72,6 +72,25 @@ public class KitchenTests : TestWorld
         Assert.True(player.transform.position.x > dashedX + 2.5f);
     }
 
+    [Fact]
+    public void DashCutShortByDeactivatingThePlayer_LeavesItFreeToWalkAndDashAgain()
+    {
+        Tap(Key.LeftShift);
+        player.SetActive(false);
+        Frames();
+        player.SetActive(true);
+        Seconds(1f);
+
+        float startX = player.transform.position.x;
+        Hold(Key.D, 0.4f);
+        Assert.InRange(player.transform.position.x - startX, 1.6f, 2.4f);
+
+        float walkedX = player.transform.position.x;
+        Tap(Key.LeftShift);
+        Seconds(0.3f);
+        Assert.True(player.transform.position.x > walkedX + 2.5f);
+    }
+
     // Job 2: carrying, the origin remembered on pickup and used at the day's end.
     [Theory]
     [InlineData("stove", false)]

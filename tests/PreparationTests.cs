@@ -285,7 +285,7 @@ public class PreparationTests : TestWorld
     [Theory]
     [InlineData("3,6", "3,6", true)]      // in front
     [InlineData("3,7", "3,7", true)]      // one further ahead
-    [InlineData("4,6 2,6", "2,6", true)]  // beside the front cell: (-1, 0) of a north facing first
+    [InlineData("4,6 2,6", "4,6", true)]  // beside the front cell: its right, (1, 0) of a north facing, first
     [InlineData("4,7", "4,7", true)]      // ahead and to the side
     [InlineData("2,5", "3,6", false)]     // none around: the front cell, shown invalid
     public void CounterTopPreview_GoesToTheFirstSupportedCellAroundTheFront(string counters, string target, bool valid)
