@@ -59,7 +59,7 @@ public class PlayerCarryController : MonoBehaviour
 
         ClearCarryOrigin();
 
-        if (itemPrefab == null || holdPoint == null || IsCarrying)
+        if (itemPrefab == null || holdPoint == null)
         {
             return false;
         }
