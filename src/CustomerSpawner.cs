@@ -230,7 +230,7 @@ public class CustomerSpawner : MonoBehaviour
             customers[i] = customer;
         }
 
-        float readyToOrderTimer = Random.Range(
+        float readyToOrderTime = Random.Range(
             minSecondsBeforeReadyToOrder,
             maxSecondsBeforeReadyToOrder
         );
@@ -238,7 +238,7 @@ public class CustomerSpawner : MonoBehaviour
         group.Initialize(
             customers,
             menuDatabase,
-            readyToOrderTimer,
+            readyToOrderTime,
             orderAttentionTime,
             orderWarningThreshold,
             foodGoodServiceTime,

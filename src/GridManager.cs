@@ -746,16 +746,16 @@ public class GridManager : MonoBehaviour
         // Offset that centres the footprint on the anchor cell, biased toward the low side for
         // even sizes. Width 3 gives -1 (cells x-1..x+1); width 2 gives 0 (cells x..x+1); width 4
         // gives -1 (cells x-1..x+2).
-        int halfWidth = -Mathf.FloorToInt((rotated.x - 1) / 2f);
-        int halfHeight = -Mathf.FloorToInt((rotated.y - 1) / 2f);
+        int offsetX = -Mathf.FloorToInt((rotated.x - 1) / 2f);
+        int offsetY = -Mathf.FloorToInt((rotated.y - 1) / 2f);
 
         for (int x = 0; x < rotated.x; x++)
         {
             for (int y = 0; y < rotated.y; y++)
             {
                 Vector2Int c = new Vector2Int(
-                    anchorCell.x + halfWidth + x,
-                    anchorCell.y + halfHeight + y
+                    anchorCell.x + offsetX + x,
+                    anchorCell.y + offsetY + y
                 );
 
                 result.Add(c);

@@ -995,8 +995,8 @@ public class PlayerObserverInteractor : MonoBehaviour
         if (!support.HasObject || support.CurrentObject == null)
             return false;
 
-        GameObject frontObj = support.CurrentObject;
-        KitchenItemData frontData = GetKitchenItemData(frontObj);
+        GameObject frontItem = support.CurrentObject;
+        KitchenItemData frontData = GetKitchenItemData(frontItem);
 
         if (frontData == null)
             return false;
@@ -1010,7 +1010,7 @@ public class PlayerObserverInteractor : MonoBehaviour
         // result can re-apply its own offset. Example: an item at local x 0.3 with
         // counterLocalPosition.x 0.1 gives base x 0.2; a result with offset 0.05 lands at x 0.25.
         // The y position is left unchanged.
-        Vector3 oldLocalPosition = frontObj.transform.localPosition;
+        Vector3 oldLocalPosition = frontItem.transform.localPosition;
         oldLocalPosition.x -= frontData.counterLocalPosition.x;
         oldLocalPosition.z -= frontData.counterLocalPosition.z;
 
@@ -1069,8 +1069,8 @@ public class PlayerObserverInteractor : MonoBehaviour
         if (!station.HasObject || station.CurrentObject == null)
             return false;
 
-        GameObject frontObj = station.CurrentObject;
-        KitchenItemData frontData = GetKitchenItemData(frontObj);
+        GameObject frontItem = station.CurrentObject;
+        KitchenItemData frontData = GetKitchenItemData(frontItem);
 
         if (frontData == null)
             return false;
@@ -1130,8 +1130,8 @@ public class PlayerObserverInteractor : MonoBehaviour
         if (!storage.HasObject || storage.CurrentObject == null)
             return false;
 
-        GameObject frontObj = storage.CurrentObject;
-        KitchenItemData frontData = GetKitchenItemData(frontObj);
+        GameObject frontItem = storage.CurrentObject;
+        KitchenItemData frontData = GetKitchenItemData(frontItem);
 
         if (frontData == null)
             return false;
@@ -1260,9 +1260,9 @@ public class PlayerObserverInteractor : MonoBehaviour
         if (station == null || !station.HasObject)
             return false;
 
-        GameObject frontObj = station.CurrentObject;
+        GameObject frontItem = station.CurrentObject;
 
-        KitchenItemData frontData = GetKitchenItemData(frontObj);
+        KitchenItemData frontData = GetKitchenItemData(frontItem);
 
         if (frontData == null)
             return false;
@@ -1321,8 +1321,8 @@ public class PlayerObserverInteractor : MonoBehaviour
         if (support == null || !support.HasObject || support.CurrentObject == null)
             return false;
 
-        GameObject frontObj = support.CurrentObject;
-        KitchenItemData frontData = GetKitchenItemData(frontObj);
+        GameObject frontItem = support.CurrentObject;
+        KitchenItemData frontData = GetKitchenItemData(frontItem);
 
         if (frontData == null)
             return false;
@@ -1334,7 +1334,7 @@ public class PlayerObserverInteractor : MonoBehaviour
 
         // Same offset removal as in plating: the result replaces the consumed item at its base
         // slot position plus the result's own offset.
-        Vector3 oldLocalPosition = frontObj.transform.localPosition;
+        Vector3 oldLocalPosition = frontItem.transform.localPosition;
         oldLocalPosition.x -= frontData.counterLocalPosition.x;
         oldLocalPosition.z -= frontData.counterLocalPosition.z;
 
@@ -1385,9 +1385,9 @@ public class PlayerObserverInteractor : MonoBehaviour
         if (storage == null || !storage.HasObject)
             return false;
 
-        GameObject frontObj = storage.CurrentObject;
+        GameObject frontItem = storage.CurrentObject;
 
-        KitchenItemData frontData = GetKitchenItemData(frontObj);
+        KitchenItemData frontData = GetKitchenItemData(frontItem);
 
         if (frontData == null)
             return false;

@@ -379,7 +379,7 @@ public class TableStation : MonoBehaviour
     public void SetClean()
     {
         isClean = true;
-        ClearServedDishVisuals();
+        ClearDishVisuals();
 
         if (customerQueue != null)
         {
@@ -397,7 +397,7 @@ public class TableStation : MonoBehaviour
         isClean = true;
 
         HideOrderStatus();
-        ClearServedDishVisuals();
+        ClearDishVisuals();
 
         if (customerQueue == null)
         {
@@ -708,7 +708,7 @@ public class TableStation : MonoBehaviour
         return true;
     }
 
-    private void ClearServedDishVisuals()
+    private void ClearDishVisuals()
     {
         if (servedDishVisuals != null)
         {
