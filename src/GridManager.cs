@@ -221,8 +221,7 @@ public class GridManager : MonoBehaviour
         if (item == null)
             return false;
 
-        Quaternion identity = Quaternion.identity;
-        return CanPlaceObject(item, cell, identity);
+        return CanPlaceObject(item, cell, Quaternion.identity);
     }
 
     public bool CanPlaceObject(ShopItemData item, Vector2Int cell, Quaternion rotation)

@@ -153,8 +153,7 @@ public class TableStation : MonoBehaviour
             return false;
         }
 
-        bool success = currentGroup.TakeOrder();
-        return success;
+        return currentGroup.TakeOrder();
     }
 
     public bool CanServeDish()

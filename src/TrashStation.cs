@@ -75,8 +75,6 @@ public class TrashStation : MonoBehaviour
         // empty hands; if that carry fails, the item is still gone and false is returned.
         carryController.DestroyCarriedObject(true);
 
-        bool carriedReplacement = carryController.TryCarry(trashResultItem.prefab);
-
-        return carriedReplacement;
+        return carryController.TryCarry(trashResultItem.prefab);
     }
 }
