@@ -1073,12 +1073,12 @@ public class CustomerGroup : MonoBehaviour
         StartNewRoutine(LeaveAngryRoutine());
     }
     
-/// <summary>
-/// Base is the sum of non-negative rewardMoney; the bonus applies only if food quality stayed Good.
-/// Example: base 47 at 20% gives a bonus of round(9.4) = 9, so 56 is paid. Guarded so it pays once
-/// per visit.
-/// </summary>
-private void PayOrderRewards()
+    /// <summary>
+    /// Base is the sum of non-negative rewardMoney; the bonus applies only if food quality stayed Good.
+    /// Example: base 47 at 20% gives a bonus of round(9.4) = 9, so 56 is paid. Guarded so it pays once
+    /// per visit.
+    /// </summary>
+    private void PayOrderRewards()
     {
         if (!payWhenAllOrdersServed)
             return;

@@ -89,7 +89,7 @@ public class PlacementController : MonoBehaviour
         // placement preview is hidden.
         UpdatePickUpPromptAndHold();
 
-        if (inventoryUI == null || inventoryUI.IsOpen == false)
+        if (inventoryUI == null || !inventoryUI.IsOpen)
         {
             HidePreview();
             return;
@@ -119,7 +119,7 @@ public class PlacementController : MonoBehaviour
 
     private void HandleRotateInput()
     {
-        if (inventoryUI == null || inventoryUI.IsOpen == false)
+        if (inventoryUI == null || !inventoryUI.IsOpen)
             return;
 
         if (currentItem == null)
@@ -134,7 +134,7 @@ public class PlacementController : MonoBehaviour
         if (grid == null || playerGridDetector == null || inventory == null || inventoryUI == null)
             return;
 
-        if (inventoryUI.IsOpen == false)
+        if (!inventoryUI.IsOpen)
             return;
 
         UpdateCurrentItem();
@@ -223,7 +223,7 @@ public class PlacementController : MonoBehaviour
 
         PlaceableObject target = GetFrontPickUpCandidate();
 
-        if (target == null || grid.CanPickUpPlacedObject(target) == false)
+        if (target == null || !grid.CanPickUpPlacedObject(target))
         {
             CancelPickUpHold();
             HidePickUpPrompt();
