@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Has no members, so adding it changes nothing at runtime.
+/// Marker with no members: a solid collider with this on itself or a parent blocks the player's
+/// interactions through it.
 /// </summary>
 public class InteractionBlocker : MonoBehaviour
 {

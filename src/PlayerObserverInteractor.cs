@@ -1214,7 +1214,7 @@ public class PlayerObserverInteractor : MonoBehaviour
     }
 
     /// <summary>
-    /// Combination targets are tried in a different order than plating: support first, then process
+    /// Combination targets are tried in the same order as plating: support first, then process
     /// station, then counter storage.
     /// </summary>
     private bool TryCombineWithFrontObject(Vector2Int cell)
