@@ -9,7 +9,7 @@ using Xunit;
 /// <summary>
 /// Customers and the day, played in the example's restaurant scene: the spawner, the queue, a
 /// group at the table, the day timer, the day summary, money and the day number. The scene's
-/// Inspector values are tweaked where a job needs other timings (more groups, shorter days).
+/// Inspector values are tweaked where a test needs other timings (more groups, shorter days).
 /// Table at cell (8, 5) with seats north and south; the player stands west of it at (7.5, 5.5)
 /// after walking east; the lettuce crate is on cell (0, 6), the dish rack on (0, 4).
 /// </summary>

@@ -11,15 +11,15 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 7: the input maps of InputReader, the device icons, the audio manager and the small UI
+/// The input maps of InputReader, the device icons, the audio manager and the small UI
 /// parts (blink, default selection, camera framing, hold prompt fill).
 /// </summary>
 public class InputAudioUiTests : TestWorld
 {
-    // ----- Job 1: InputReader with PlayerControls -----
+    // ----- InputReader with PlayerControls -----
 
     [Fact]
-    public void Job1_MoveFollowsKeysAndStickAndUiTakesOverUntilThePreviousModeReturns()
+    public void MoveFollowsKeysAndStickAndUiTakesOverUntilThePreviousModeReturns()
     {
         List<string> log = new List<string>();
         InputReader reader = Reader(log);
@@ -128,10 +128,10 @@ public class InputAudioUiTests : TestWorld
         Assert.Equal(expected, Take(log));
     }
 
-    // ----- Job 2: device icons -----
+    // ----- device icons -----
 
     [Fact]
-    public void Job2_LastDeviceUsedSetsTheTypeOnceAndIconsFollowIt()
+    public void LastDeviceUsedSetsTheTypeOnceAndIconsFollowIt()
     {
         GameInputManager manager = InputManager();
         List<InputDeviceType> changes = new List<InputDeviceType>();
@@ -218,10 +218,10 @@ public class InputAudioUiTests : TestWorld
         Assert.Equal(switches ? InputDeviceType.KeyboardMouse : InputDeviceType.Xbox, manager.CurrentDeviceType);
     }
 
-    // ----- Job 3: audio -----
+    // ----- audio -----
 
     [Fact]
-    public void Job3_SceneMusicSwitchesToRushAndBackAndAReloadKeepsOneManager()
+    public void SceneMusicSwitchesToRushAndBackAndAReloadKeepsOneManager()
     {
         RestaurantScene.Register();
         SceneManager.LoadScene(RestaurantScene.GameplayScene);
@@ -290,10 +290,10 @@ public class InputAudioUiTests : TestWorld
         Assert.Equal("GameplayMusic playing at 0.6", Music(first));
     }
 
-    // ----- Job 4: small UI parts -----
+    // ----- small UI parts -----
 
     [Fact]
-    public void Job4_BlinkGoesFasterNearZeroAndStopsVisibleAboveTheThreshold()
+    public void BlinkGoesFasterNearZeroAndStopsVisibleAboveTheThreshold()
     {
         GameObject iconObject = new GameObject("OrderIcon");
         Image image = iconObject.AddComponent<Image>();
@@ -314,7 +314,7 @@ public class InputAudioUiTests : TestWorld
     [InlineData("not interactable", false)]
     [InlineData("hidden", false)]
     [InlineData("no event system", false)]
-    public void Job4_DefaultSelectionComesAFrameAfterThePanelOpens(string variant, bool selects)
+    public void DefaultSelectionComesAFrameAfterThePanelOpens(string variant, bool selects)
     {
         if (variant != "no event system")
             new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -334,7 +334,7 @@ public class InputAudioUiTests : TestWorld
     }
 
     [Fact]
-    public void Job4_OrderBubbleShownBeforeItsScriptFirstWakesStaysShown()
+    public void OrderBubbleShownBeforeItsScriptFirstWakesStaysShown()
     {
         GameObject bubble = new GameObject("OrderBubble");
         bubble.SetActive(false);
@@ -349,7 +349,7 @@ public class InputAudioUiTests : TestWorld
     }
 
     [Fact]
-    public void Job4_CameraKeepsTargetsFramedPullingBackAsTheySpread()
+    public void CameraKeepsTargetsFramedPullingBackAsTheySpread()
     {
         GameObject a = new GameObject("Player1");
         GameObject b = new GameObject("Player2");
@@ -378,7 +378,7 @@ public class InputAudioUiTests : TestWorld
     }
 
     [Fact]
-    public void Job4_HoldPromptFillsWithProgressWhileInteractIsHeldAtTheEntrance()
+    public void HoldPromptFillsWithProgressWhileInteractIsHeldAtTheEntrance()
     {
         RestaurantScene.Register();
         SceneManager.LoadScene(RestaurantScene.GameplayScene);

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 5, the service kitchen, played in the example's restaurant scene opened for service:
+/// The service kitchen, played in the example's restaurant scene opened for service:
 /// movement and dash, carrying, the interactor's tap (Space) and hold (E) actions, and the kitchen
 /// stations. Items reach the player's hands the way a player gets them: bought at the crate (whose
 /// product a test may swap) and moved with Space.
@@ -27,7 +27,7 @@ public class KitchenTests : TestWorld
         carry = player.GetComponent<PlayerCarryController>();
     }
 
-    // Job 1: movement and dash.
+    // Movement and dash.
     [Fact]
     public void MoveKeysDriveAndTurnThePlayer_DashBurstsForwardThenCoolsDown()
     {
@@ -91,7 +91,7 @@ public class KitchenTests : TestWorld
         Assert.True(player.transform.position.x > walkedX + 2.5f);
     }
 
-    // Job 2: carrying, the origin remembered on pickup and used at the day's end.
+    // Carrying, the origin remembered on pickup and used at the day's end.
     [Theory]
     [InlineData("stove", false)]
     [InlineData("board", true)]
@@ -129,7 +129,7 @@ public class KitchenTests : TestWorld
         Assert.True((back.transform.localPosition - restingLocal).magnitude < 1e-4f);
     }
 
-    // Job 3: a whole service round through the interactor's taps and holds, each with its prompt.
+    // A whole service round through the interactor's taps and holds, each with its prompt.
     [Fact]
     public void ServiceRound_EachTapAndHoldDoesWhatItsPromptShows()
     {
@@ -269,7 +269,7 @@ public class KitchenTests : TestWorld
         Assert.Equal(withPlating ? null : "saucy_patty", IdOf(HeldOn(holder)));
     }
 
-    // Job 4: ingredient station.
+    // Ingredient station.
     [Fact]
     public void Crate_ChargesForAnIngredient_RefundsItsReturn_AndTurnsAHeldItemIntoItsRecipeResult()
     {
@@ -313,7 +313,7 @@ public class KitchenTests : TestWorld
         Assert.Equal(5, CurrencyManager.Instance.CurrentMoney);
     }
 
-    // Job 5: stove.
+    // Stove.
     [Theory]
     [InlineData(StoveRecipeVisualMode.ProgressBar)]
     [InlineData(StoveRecipeVisualMode.WarningOnly)]
@@ -370,7 +370,7 @@ public class KitchenTests : TestWorld
         Assert.Equal("cooked_patty", IdOf(support.CurrentObject));
     }
 
-    // Job 6: cutting board.
+    // Cutting board.
     [Fact]
     public void HoldingInteractWithEmptyHands_CutsTheBoardItemIntoItsResult()
     {
@@ -428,7 +428,7 @@ public class KitchenTests : TestWorld
         Assert.Equal("lettuce", IdOf(board.CurrentObject));
     }
 
-    // Job 7: sink, dish rack and trash.
+    // Sink, dish rack and trash.
     [Fact]
     public void DirtyDishWashedAtTheSink_RackDishesTakenReturnedAndPlated_TrashLeavesItsResult()
     {

@@ -76,7 +76,7 @@ public class PreparationTests : TestWorld
     }
 
     [Fact]
-    public void GridJob_FloorItemPlaced_CounterTopItemNeedsTheCounter_ThenBothPickedUpAgain()
+    public void Grid_FloorItemPlaced_CounterTopItemNeedsTheCounter_ThenBothPickedUpAgain()
     {
         ShopItemData counter = Counter();
         ShopItemData board = Item("cutting_board", PlacementSurfaceType.CounterTop);
@@ -205,7 +205,7 @@ public class PreparationTests : TestWorld
         Assert.Equal(!expected, grid.cells[new Vector2Int(2, 2)].baseOccupied);
     }
 
-    // ---------------------------------------------------------------- jobs in the example's scene
+    // ---------------------------------------------------------------- in the example's scene
 
     /// <summary>The restaurant scene as the start builds it, one frame in (every Start has run).</summary>
     private static void Restaurant()
@@ -244,7 +244,7 @@ public class PreparationTests : TestWorld
     }
 
     [Fact]
-    public void PlacementJob_HeldInventoryPreviewsRotatesAndPlacesTheCurrentItem()
+    public void Placement_HeldInventoryPreviewsRotatesAndPlacesTheCurrentItem()
     {
         Restaurant();
         Stand(9, 7, 0f, 1f);
@@ -309,7 +309,7 @@ public class PreparationTests : TestWorld
     }
 
     [Fact]
-    public void PickUpJob_HoldingInteractFillsThePromptThenReturnsThePieceToTheInventory()
+    public void PickUp_HoldingInteractFillsThePromptThenReturnsThePieceToTheInventory()
     {
         Restaurant();
         Stand(1, 8, -1f, 0f);
@@ -363,7 +363,7 @@ public class PreparationTests : TestWorld
     }
 
     [Fact]
-    public void SaveJob_SavedLayoutComesBackOnTheNextStartAndResetClearsIt()
+    public void Save_SavedLayoutComesBackOnTheNextStartAndResetClearsIt()
     {
         Restaurant();
         GridManager grid = RestaurantScene.Grid;
@@ -417,7 +417,7 @@ public class PreparationTests : TestWorld
     }
 
     [Fact]
-    public void OpeningJob_HoldingInteractInTheEntranceOpensTheDoorsAndStartsService()
+    public void Opening_HoldingInteractInTheEntranceOpensTheDoorsAndStartsService()
     {
         Restaurant();
         List<GameMode> changes = new List<GameMode>();
@@ -485,7 +485,7 @@ public class PreparationTests : TestWorld
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void ConverterJob_ServiceTurnsTheDecorationIntoItsKitchenItemOnTheCounterBelow(bool counterBusy)
+    public void Converter_ServiceTurnsTheDecorationIntoItsKitchenItemOnTheCounterBelow(bool counterBusy)
     {
         Restaurant();
         GridManager grid = RestaurantScene.Grid;
